@@ -81,7 +81,7 @@ namespace NetComGrid
         public string EndPointUri
         {
             get { return _endPointUri; }
-            set { _endPointUri = value; }
+            set { _endPointUri = value; txtEndPointUri.Text = value; }
         }
         
         public string Method
@@ -150,10 +150,7 @@ namespace NetComGrid
                 // The start time is stored as text in lblTime, and CollGrid parses it back. The
                 // label must therefore still hold this timestamp when the reply arrives.
                 this.lblTime.Text = DateTime.Now.ToString();
-                // The method name is fixed as "ReturnResult", and the from-value comes from the
-                // _paramFrom field. The MethodName and paramFrom arguments are passed in but not
-                // used.
-                wcfClient.StoreResultComAsyn(sender, "ReturnResult", _paramFrom, paramTo);
+                wcfClient.StoreResultComAsyn(sender, MethodName, paramFrom, paramTo);
             }
             catch (Exception e)
             {
@@ -162,6 +159,13 @@ namespace NetComGrid
         }
 
         private ComEventArgs ea;
+
+        public delegate void ReceivedDataHandler(object source, ComEventArgs e);
+
+        /// <summary>
+        /// Raised on the UI thread for every reply, before it is shown (ComEvents.ReceivedData)
+        /// </summary>
+        public event ReceivedDataHandler ReceivedData;
 
         /// <summary>
         /// Replies can arrive on a thread other than the UI thread. The grid is only updated
@@ -181,7 +185,12 @@ namespace NetComGrid
             TimeSpan dif = t2.Subtract(t1);
 
             System.Windows.Forms.MethodInvoker mi =
-                new MethodInvoker(delegate { DoOutput(dif); });
+                new MethodInvoker(delegate
+                {
+                    if (ReceivedData != null)
+                        ReceivedData(this, ea);
+                    DoOutput(dif);
+                });
 
             if (dataGridView1.InvokeRequired)
             {
@@ -338,8 +347,9 @@ namespace NetComGrid
             k.DeleteSubKey("Control", false);
             // Next open up InprocServer32
             RegistryKey inprocServer32 = k.OpenSubKey("InprocServer32", true);
-            // And delete the CodeBase key, again not throwing if missing
-            k.DeleteSubKey("CodeBase", false);
+            // And delete the CodeBase value, again not throwing if missing
+            inprocServer32.DeleteValue("CodeBase", false);
+            inprocServer32.Close();
             // Finally close the main key
             k.Close();
 
