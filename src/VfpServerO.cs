@@ -90,6 +90,7 @@ public class VfpServerO
             // Appending conn adds only the type name of the connection object to the message, not
             // its settings.
             Merror = ex.Message.ToString() + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
+            conn.Close();
             return ds;
         }
         comm.Dispose();
@@ -101,6 +102,8 @@ public class VfpServerO
         catch (Exception ex)
         {
             Merror = ex.Message.ToString() + " Can not execute " + MethodName + " " + RequestParameter1 + "  " + conn;
+            rd.Dispose();
+            conn.Close();
             return ds;
         }
 
@@ -109,13 +112,15 @@ public class VfpServerO
             DataTable dt = new DataTable();
             dt.TableName = "Orders";
             // Load consumes the whole reader. On any failure the DataSet is returned as it stands,
-            // with Merror set and the connection left open.
+            // with Merror set.
             dt.Load(rd);
             ds.Tables.Add(dt);
         }
         catch (Exception ex)
         {
             Merror = ex.Message.ToString() + " Can not load ds " + MethodName + " " + RequestParameter1 + "  " + conn;
+            rd.Dispose();
+            conn.Close();
             return ds;
         }
         rd.Dispose();
@@ -171,6 +176,7 @@ public class VfpServerO
         catch (Exception ex)
         {
             Merror = ex.Message.ToString() + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
+            conn.Close();
             return ex.Message.ToString() + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
         }
         comm.Dispose();
@@ -186,6 +192,8 @@ public class VfpServerO
         }
         catch (Exception ex)
         {
+            rd.Dispose();
+            conn.Close();
             return "from:open data:" + ex.Message.ToString();
         }
         rd.Dispose();

@@ -81,7 +81,13 @@ namespace NetComGrid
         public string EndPointUri
         {
             get { return _endPointUri; }
-            set { _endPointUri = value; txtEndPointUri.Text = value; }
+            set
+            {
+                _endPointUri = value;
+                txtEndPointUri.Text = value;
+                if (wcfClient != null)
+                    wcfClient.EndPointUri = value;
+            }
         }
         
         public string Method
@@ -112,7 +118,7 @@ namespace NetComGrid
 
         /// <summary>
         /// The client is created only once. The endpoint is read from txtEndPointUri at that point,
-        /// so editing the box afterwards has no effect on the existing client.
+        /// so editing the box afterwards has no effect on the existing client; setting EndPointUri has.
         /// </summary>
         private ComWfcVfpClient.WcfVfpClient GetClient()
         {
@@ -173,7 +179,7 @@ namespace NetComGrid
         /// </summary>
         private void CollGrid(object sender, System.EventArgs e)
         {
-            ea = (ComEventArgs)e;
+            ComEventArgs args = (ComEventArgs)e;
 
             // Convert.ToDateTime throws if lblTime no longer holds a parsable timestamp, for
             // example after DoOutput has already written an elapsed span into it.
@@ -187,6 +193,7 @@ namespace NetComGrid
             System.Windows.Forms.MethodInvoker mi =
                 new MethodInvoker(delegate
                 {
+                    ea = args;
                     if (ReceivedData != null)
                         ReceivedData(this, ea);
                     DoOutput(dif);
@@ -207,12 +214,13 @@ namespace NetComGrid
         /// </summary>
         private void DoOutput(TimeSpan dif)
         {
-            // The error path leaves the grid and lblTime unchanged and raises no IsCompleted
-            // event.
+            // The error path leaves the grid and lblTime unchanged and raises IsCompleted with
+            // isComplete false and the message.
             if (ea.ErrorMessage != String.Empty)
             {
                 this.lblError.ForeColor = Color.Red;
                 this.lblError.Text = ea.ErrorMessage;
+                this.OnIsCompleted(ea.ReceivedState, ea.ReceivedString, false, ea.ErrorMessage);
                 MessageBox.Show(ea.ErrorMessage);
             }
             else
@@ -259,8 +267,14 @@ namespace NetComGrid
             VfpServerO cl = new VfpServerO();
             lblTime.Text = DateTime.Now.ToString();
             DataSet ds = cl.StoreDataSet("ReturnResult", txtOrderIdFrom.Text, "");
-            // On failure StoreDataSet returns an empty DataSet, so Tables[0] throws here; its
-            // error text is only available in cl.Merror.
+            // On failure StoreDataSet returns an empty DataSet; its error text is in cl.Merror.
+            if (ds.Tables.Count == 0)
+            {
+                this.lblError.ForeColor = Color.Red;
+                this.lblError.Text = cl.Merror;
+                MessageBox.Show(cl.Merror);
+                return;
+            }
             dataGridView1.DataSource = ds.Tables[0];
             DateTime t1 = Convert.ToDateTime(lblTime.Text);
             DateTime t2 = DateTime.Now;
@@ -357,8 +371,8 @@ namespace NetComGrid
         public void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             // Both click handlers need a column named "Orderid" and a current cell. A null cell
-            // value throws on ToString.
-            _retOrderId = dataGridView1.Rows[dataGridView1.CurrentCell.RowIndex].Cells["Orderid"].Value.ToString();
+            // value (the new-row line) answers "".
+            _retOrderId = Convert.ToString(dataGridView1.Rows[dataGridView1.CurrentCell.RowIndex].Cells["Orderid"].Value);
             // The clicked row index is sent in the errMess slot. Hosts read it from there on a
             // click event.
             OnIsCompleted(this, _retOrderId, true, e.RowIndex.ToString()); 
@@ -366,7 +380,7 @@ namespace NetComGrid
 
         private void dataGridView1_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
-            _retOrderId = dataGridView1.Rows[dataGridView1.CurrentCell.RowIndex].Cells["Orderid"].Value.ToString();
+            _retOrderId = Convert.ToString(dataGridView1.Rows[dataGridView1.CurrentCell.RowIndex].Cells["Orderid"].Value);
             OnIsCompleted(this, _retOrderId, true, e.RowIndex.ToString()); 
         }
 

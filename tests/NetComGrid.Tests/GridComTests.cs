@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using System.Windows.Forms;
 using WcfVfpService;
@@ -113,18 +114,50 @@ namespace NetComGrid.Tests
             Assert.True(File.Exists(completedResp), completedResp);
         }
 
-        [Fact]
-        public void CellClickAnswersTheRowsOrderidAndIndex()
+        [Theory]
+        [InlineData(1, "181505")]
+        [InlineData(4, "")]
+        public void CellClickAnswersTheRowsOrderidAndIndex(int row, string orderid)
         {
             ((Button)grid.Controls["btnService"]).PerformClick();
             WaitForIsCompleted();
             events.Clear();
 
-            grid.DataGridC.CurrentCell = grid.DataGridC.Rows[1].Cells[0];
-            grid.dataGridView1_CellContentClick(grid.DataGridC, new DataGridViewCellEventArgs(0, 1));
+            grid.DataGridC.CurrentCell = grid.DataGridC.Rows[row].Cells[0];
+            grid.dataGridView1_CellContentClick(grid.DataGridC, new DataGridViewCellEventArgs(0, row));
 
-            Assert.Equal("181505", completedResp);
-            Assert.Equal(new[] { "IsCompleted True 1" }, events.ToArray());
+            Assert.Equal(orderid, completedResp);
+            Assert.Equal(new[] { "IsCompleted True " + row }, events.ToArray());
+        }
+
+        [Fact]
+        public void FailureFromAnEndPointUriSetLaterRaisesIsCompletedWithItsMessage()
+        {
+            ((Button)grid.Controls["btnService"]).PerformClick();
+            WaitForIsCompleted();
+            events.Clear();
+            completedSource = null;
+            // The failure also shows a message box; this closes it.
+            Timer closeMessageBox = new Timer();
+            closeMessageBox.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                    if (open != form)
+                        open.Close();
+            };
+            closeMessageBox.Start();
+
+            grid.EndPointUri = "net.tcp://localhost:" + WcfVfpClientTests.FreePort() + "/wcfvfpwstcp";
+            grid.Method = "ReturnResult";
+            grid.ParamFrom = "181500";
+            grid.GridRefresh();
+
+            WaitForIsCompleted();
+            closeMessageBox.Dispose();
+            Assert.Same(grid, completedSource);
+            Assert.Equal(2, events.Count);
+            Assert.StartsWith("IsCompleted False ", events[1]);
+            Assert.NotEqual("IsCompleted False ", events[1]);
         }
     }
 }
