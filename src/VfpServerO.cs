@@ -63,9 +63,9 @@ public class VfpServerO
         // The call text is built as Name(?, ?), e.g. "ReturnResult(?, ?)". The two question marks
         // are filled, in order, by the parameters added by AddTextParameters.
         string strCmm = MethodName + "(?, ?)";
-        OleDbCommand OOC = new OleDbCommand(strCmm, conn);
-        OOC.CommandType = CommandType.StoredProcedure;
-        AddTextParameters(OOC, RequestParameter1, RequestParameter2);
+        OleDbCommand procComm = new OleDbCommand(strCmm, conn);
+        procComm.CommandType = CommandType.StoredProcedure;
+        AddTextParameters(procComm, RequestParameter1, RequestParameter2);
 
         OleDbDataReader rd = null;
 
@@ -97,7 +97,7 @@ public class VfpServerO
 
         try
         {
-            rd = OOC.ExecuteReader();
+            rd = procComm.ExecuteReader();
         }
         catch (Exception ex)
         {
@@ -152,9 +152,9 @@ public class VfpServerO
         OleDbCommand comm = new OleDbCommand("select * from pgp", conn);
 
         string strCmm = MethodName + "(?, ?)";
-        OleDbCommand OOC = new OleDbCommand(strCmm, conn);
-        OOC.CommandType = CommandType.StoredProcedure;
-        AddTextParameters(OOC, RequestParameter1, RequestParameter2);
+        OleDbCommand procComm = new OleDbCommand(strCmm, conn);
+        procComm.CommandType = CommandType.StoredProcedure;
+        AddTextParameters(procComm, RequestParameter1, RequestParameter2);
 
         OleDbDataReader rd = null;
         string retStr = "";
@@ -184,7 +184,7 @@ public class VfpServerO
         ds = new DataSet();
         try
         {
-            rd = OOC.ExecuteReader();
+            rd = procComm.ExecuteReader();
             // Only column 0 of the first row is read. An empty result makes rd[0] throw, and the
             // catch returns the "from:open data:" text.
             rd.Read();
