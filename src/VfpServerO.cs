@@ -75,7 +75,7 @@ public class VfpServerO
         }
         catch (Exception ex)
         {
-            Merror = ex.Message.ToString() + " Can not open conn.";
+            Merror = ex.Message + " Can not open conn.";
             return ds;
         }
 
@@ -89,7 +89,7 @@ public class VfpServerO
         {
             // Appending conn adds only the type name of the connection object to the message, not
             // its settings.
-            Merror = ex.Message.ToString() + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
+            Merror = ex.Message + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
             conn.Close();
             return ds;
         }
@@ -101,7 +101,7 @@ public class VfpServerO
         }
         catch (Exception ex)
         {
-            Merror = ex.Message.ToString() + " Can not execute " + MethodName + " " + RequestParameter1 + "  " + conn;
+            Merror = ex.Message + " Can not execute " + MethodName + " " + RequestParameter1 + "  " + conn;
             rd.Dispose();
             conn.Close();
             return ds;
@@ -118,7 +118,7 @@ public class VfpServerO
         }
         catch (Exception ex)
         {
-            Merror = ex.Message.ToString() + " Can not load ds " + MethodName + " " + RequestParameter1 + "  " + conn;
+            Merror = ex.Message + " Can not load ds " + MethodName + " " + RequestParameter1 + "  " + conn;
             rd.Dispose();
             conn.Close();
             return ds;
@@ -140,8 +140,6 @@ public class VfpServerO
     {
         // Errors come back as the returned string itself, so callers cannot tell a path from a
         // message by type.
-        DataSet ds = new DataSet();
-
         if (!IsProcedureName(MethodName))
         {
             Merror = "Invalid procedure name " + MethodName;
@@ -165,8 +163,8 @@ public class VfpServerO
         }
         catch (Exception ex)
         {
-            Merror = ex.Message.ToString() + " Can not open conn.";
-            return ex.Message.ToString() + " Can not open conn.";
+            Merror = ex.Message + " Can not open conn.";
+            return ex.Message + " Can not open conn.";
         }
 
         try
@@ -175,13 +173,12 @@ public class VfpServerO
         }
         catch (Exception ex)
         {
-            Merror = ex.Message.ToString() + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
+            Merror = ex.Message + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
             conn.Close();
-            return ex.Message.ToString() + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
+            return ex.Message + " Can not read " + MethodName + " " + RequestParameter1 + "  " + conn;
         }
         comm.Dispose();
 
-        ds = new DataSet();
         try
         {
             rd = procComm.ExecuteReader();
@@ -194,7 +191,7 @@ public class VfpServerO
         {
             rd.Dispose();
             conn.Close();
-            return "from:open data:" + ex.Message.ToString();
+            return "from:open data:" + ex.Message;
         }
         rd.Dispose();
 
