@@ -40,7 +40,7 @@ namespace NetComGrid
             [DispId(1)]
             void ReceivedData(object source, ComWfcVfpClient.ComEventArgs e);
             [DispId(2)]
-            void IsCompleted(object source, string respStr, bool icComplete, string errMess);
+            void IsCompleted(object source, string respStr, bool isComplete, string errMess);
         }
         /// <summary>
         /// The parameter order (source, respStr, isComplete, errMess) must stay the same as
@@ -59,10 +59,10 @@ namespace NetComGrid
             remove { _IsCompleted -= value; }
         }
 
-        public void OnIsCompleted(object source, string respStr, bool isComp, string errMess)
+        public void OnIsCompleted(object source, string respStr, bool isComplete, string errMess)
         {
             if (_IsCompleted != null)
-                _IsCompleted(source, respStr, isComp, errMess);
+                _IsCompleted(source, respStr, isComplete, errMess);
         }
 
         private string _retOrderId;
@@ -565,7 +565,6 @@ namespace NetComGrid
         private Label lblTime;
         private DataGridView dataGridView1;
         private Label lblError;
-        private int t1;
         private Label label1;
         public TextBox txtEndPointUri;
         private Button btnLocal;
